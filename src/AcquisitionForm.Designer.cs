@@ -191,7 +191,7 @@ namespace MELVENIX
             this.Controls.Add(this.pnlButtons);
             this.Controls.Add(this.tblInfo);
             this.Name = "AcquisitionForm";
-            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.AcquisitionForm_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.picImage)).EndInit();
             this.tblInfo.ResumeLayout(false);

@@ -278,6 +278,7 @@ namespace MELVENIX.Tests
 
             Assert.Equal(Success, Gui.SetWindowSizeAndPosition(-5, 40, 1100, 800, false));
             Assert.Equal(Success, Gui.StartSession(GBMSGUI.AcquisitionModes.SingleAcquisition, "Person 1", 0));
+            Assert.Equal(Success, Acquire(Gui, 23, Autocapture | Autoaccept));
             Assert.Equal(Success, Gui.StopSession());
             Gui.GetWindowSizeAndPosition(out Left, out Top, out Width, out Height, out Maximized);
             Assert.Equal(new[] { 0, 40, 1100, 800 }, new[] { Left, Top, Width, Height });
