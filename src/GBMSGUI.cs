@@ -373,6 +373,22 @@ namespace MELVENIX
 
         public int SetWindowSizeAndPosition(int Left, int Top, int Width, int Height, bool Maximized)
         {
+            // the user can force to increase width and height of the window
+            if (Width < 1024)
+            {
+                // Raising the local Width here has no effect: a rejected size is not stored and
+                // the method only reports failure.
+                Width = 1024;
+                SetError(GetLocalizedString("Err_MSGUI_Invalid_Parameter"), ErrorCodes.GBMSGUI_ERR_Invalid_Parameter);
+                return ReturnCodes.Ret_Failure;
+            }
+            if (Height < 768)
+            {
+                Height = 768;
+                SetError(GetLocalizedString("Err_MSGUI_Invalid_Parameter"), ErrorCodes.GBMSGUI_ERR_Invalid_Parameter);
+                return ReturnCodes.Ret_Failure;
+            }
+
             // if one of the two arguments is negative set window position at the top left corner of the screen
             if (Left < 0)
                 CfgData.AcqWindowLeft = 0;
@@ -385,27 +401,11 @@ namespace MELVENIX
                 CfgData.AcqWindowTop = Top;
 
 
-            // Width, height and the maximized flag are stored before validation, so a rejected
-            // size is still used at the next StartSession.
+            // Width, height and the maximized flag are stored only once they are validated
             CfgData.AcqWindowWidth = Width;
             CfgData.AcqWindowHeight = Height;
             CfgData.AcqWindowMaximized = Maximized;
 
-            // the user can force to increase width and height of the window
-            if (Width < 1024)
-            {
-                // Raising the local Width here has no effect, as the stored value was already
-                // copied; the method only reports failure.
-                Width = 1024;
-                SetError(GetLocalizedString("Err_MSGUI_Invalid_Parameter"), ErrorCodes.GBMSGUI_ERR_Invalid_Parameter);
-                return ReturnCodes.Ret_Failure;
-            }
-            if (Height < 768)
-            {
-                Height = 768;
-                SetError(GetLocalizedString("Err_MSGUI_Invalid_Parameter"), ErrorCodes.GBMSGUI_ERR_Invalid_Parameter);
-                return ReturnCodes.Ret_Failure;
-            }
             return ReturnCodes.Ret_Success;
         }
 
@@ -542,6 +542,12 @@ namespace MELVENIX
                                 string PersonID,
                                 uint Options)
         {
+            if (OnSession)
+            {
+                SetError(GetLocalizedString("Err_MSGUI_Session_Already_Open"), ErrorCodes.GBMSGUI_ERR_Session_Already_Open);
+                return ReturnCodes.Ret_Failure;
+            }
+
             if (AcquisitionMode != AcquisitionModes.SingleAcquisition && AcquisitionMode != AcquisitionModes.MultipleAcquisition)
             {
                 SetError(GetLocalizedString("Err_MSGUI_Invalid_Parameter"), ErrorCodes.GBMSGUI_ERR_Invalid_Parameter);
@@ -559,8 +565,7 @@ namespace MELVENIX
             }
 
             SessionOptions = Options;
-            // A new form is made on every successful start and is never disposed here; calling
-            // StartSession twice without StopSession drops the old form without closing it.
+            // A new form is made on every successful start; StopSession closes and disposes it.
             frmAcquisition = new AcquisitionForm(this);
             if (AcquisitionMode == AcquisitionModes.SingleAcquisition)
                 frmAcquisition.SingleAcquisition = true;
@@ -1206,6 +1211,7 @@ namespace MELVENIX
             // caller may retry StopSession.
             if (Result != ReturnCodes.Ret_Success)
             {
+                SetGBMSFEError();
                 return ReturnCodes.Ret_Failure;
             }
 
@@ -1741,9 +1747,9 @@ namespace MELVENIX
 
         public static void CopyRawImageIntoBitmap(byte[] RawImage, ref Bitmap bmpImage)
         {
+            BitmapData bmpImageData = null;
             try
             {
-                BitmapData bmpImageData;
                 Rectangle rectImage = new Rectangle(0, 0, bmpImage.Width, bmpImage.Height);
 
                 bmpImageData = bmpImage.LockBits(rectImage, ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
@@ -1771,11 +1777,16 @@ namespace MELVENIX
                         SrcIndex += bmpImage.Width;
                     }
                 }
-                bmpImage.UnlockBits(bmpImageData);
             }
             catch (Exception Ex)
             {
                 MessageBox.Show(Ex.Message + " in CopyRawImageIntoBitmap", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                throw;
+            }
+            finally
+            {
+                if (bmpImageData != null)
+                    bmpImage.UnlockBits(bmpImageData);
             }
         }
 
@@ -2211,6 +2222,7 @@ namespace MELVENIX
             catch (Exception Ex)
             {
                 MessageBox.Show(Ex.Message + " in CopyRawImageRegionIntoRawImage", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                throw;
             }
         }
         #endregion

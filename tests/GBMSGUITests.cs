@@ -457,21 +457,22 @@ namespace MELVENIX.Tests
         }
 
         [Fact]
-        public void SetWindowSizeAndPosition_RefusesSmallSizes_ButKeepsThem()
+        public void SetWindowSizeAndPosition_RefusesSmallSizes_AndKeepsTheFormerOnes()
         {
             int Left, Top, Width, Height;
             bool Maximized;
             GBMSGUI Gui = new GBMSGUI();
 
+            Assert.Equal(Success, Gui.SetWindowSizeAndPosition(10, 20, 1100, 800, false));
             Assert.Equal(Failure, Gui.SetWindowSizeAndPosition(1, 2, 800, 900, true));
             Assert.Equal(InvalidParameter, Gui.GetErrorCode());
             Gui.GetWindowSizeAndPosition(out Left, out Top, out Width, out Height, out Maximized);
-            Assert.Equal(new[] { 1, 2, 800, 900 }, new[] { Left, Top, Width, Height });
-            Assert.True(Maximized);
+            Assert.Equal(new[] { 10, 20, 1100, 800 }, new[] { Left, Top, Width, Height });
+            Assert.False(Maximized);
 
             Assert.Equal(Failure, Gui.SetWindowSizeAndPosition(1, 2, 1200, 700, false));
             Gui.GetWindowSizeAndPosition(out Left, out Top, out Width, out Height, out Maximized);
-            Assert.Equal(new[] { 1200, 700 }, new[] { Width, Height });
+            Assert.Equal(new[] { 1100, 800 }, new[] { Width, Height });
         }
 
         [Fact]
