@@ -243,7 +243,7 @@ namespace MELVENIX
         internal uint SessionOptions;
         internal uint AcquisitionOptions;
 
-        internal int FingerContactEvalMode = 1;			// WetDryFeedback selected by default
+        internal int FingerContactEvalMode = FingerContactEvaluationMode.DryWetWarning;			// selected by default
 
         internal AfterStartCallback AfterStartCallbackRef;
         internal IntPtr AfterStartCallbackParam;
