@@ -1291,16 +1291,16 @@ namespace MELVENIX
         /// </summary>
         public string GetGBMSFEErrorMessage(out int ErrorCode)
         {
-            int MSGFE_ErrorCode;
+            int MSGFE_ErrorType;
             string ErrStr, ExtMSGFEError;
 
-            ExtMSGFEError = GBMSFE_Net.GBMSFE_GetError(out MSGFE_ErrorCode, out ErrorCode);
+            ExtMSGFEError = GBMSFE_Net.GBMSFE_GetError(out MSGFE_ErrorType, out ErrorCode);
 
             ErrStr = "";
             // The library error is in two parts: the first code picks the layer that failed and
             // the second is that layer's own code, which goes back to the caller through
             // ErrorCode.
-            switch (MSGFE_ErrorCode)
+            switch (MSGFE_ErrorType)
             {
                 case 1:                                     // standard error
 
